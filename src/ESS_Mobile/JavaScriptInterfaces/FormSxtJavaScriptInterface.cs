@@ -4,13 +4,7 @@ using Android.OS;
 using Android.Webkit;
 using Android.Widget;
 using ESS_Mobile.Models;
-using Javax.Crypto;
 using Java.Interop;
-using Java.Security;
-using Java.Security.Spec;
-using Java.Util;
-using Java.Util.Zip;
-using Java.Net;
 using Java.IO;
 using Newtonsoft.Json;
 using System;
@@ -49,7 +43,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             employeeName = pref.GetString("empname", "");
             token = pref.GetString("Token", "");
             clientUniqueIdentifier = pref.GetString("UniqueId", "");
-            serviceUrl = context.Resources.GetString(Resource.String.BaseUrl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
         }
 
         [Android.Webkit.JavascriptInterface]
@@ -402,7 +396,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             public DownloadTask(Context _context)
             {
                 context = _context;
-                serviceUrl = context.Resources.GetString(Resource.String.BaseUrl);
+                serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
                 dialog = new ProgressDialog(context);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();

@@ -25,9 +25,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
         {
             employeeNumber = _employeeNumber;
             context = _context;
-            serviceUrl = context.Resources.GetString(Resource.String.serviceUrl);
-            appName = context.Resources.GetString(Resource.String.appName);
-            authUrl = context.Resources.GetString(Resource.String.authUrl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
+            appName = context.Resources.GetString(Resource.String.ApplicationName);
+            authUrl = context.Resources.GetString(Resource.String.AuthUri);
             pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             clientUniqueIdentifier = pref.GetString("UniqueId", "");
@@ -74,9 +74,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.authUrl);
-                serviceUrl = context.Resources.GetString(Resource.String.serviceUrl);
-                appName = context.Resources.GetString(Resource.String.appName);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
+                serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
+                appName = context.Resources.GetString(Resource.String.ApplicationName);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
                 employeeNumber = pref.GetString("empnum", "");
@@ -352,8 +352,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.authUrl);
-                appName = context.Resources.GetString(Resource.String.appName);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
+                appName = context.Resources.GetString(Resource.String.ApplicationName);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
             }

@@ -32,9 +32,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
             editor = pref.Edit();
             employeeNumber = _employeeNumber;
             employeeName = pref.GetString("empname", "");
-            serviceUrl = context.Resources.GetString(Resource.String.serviceUrl);
-            appName = context.Resources.GetString(Resource.String.appName);
-            authUrl = context.Resources.GetString(Resource.String.authUrl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
+            appName = context.Resources.GetString(Resource.String.ApplicationName);
+            authUrl = context.Resources.GetString(Resource.String.AuthUri);
 
         }
         static Object collisionLock = new Object();
@@ -73,8 +73,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.authUrl);
-                appName = context.Resources.GetString(Resource.String.appName);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
+                appName = context.Resources.GetString(Resource.String.ApplicationName);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
             }
@@ -175,7 +175,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.authUrl);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
             }

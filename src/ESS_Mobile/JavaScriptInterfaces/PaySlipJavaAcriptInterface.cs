@@ -37,7 +37,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             employeeName = pref.GetString("empname", "");
             token = pref.GetString("Token", "");
             clientUniqueIdentifier = pref.GetString("UniqueId", "");
-            serviceUrl = context.Resources.GetString(Resource.String.webapiurl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
         }
         /// <summary>
         /// Get employee personal info
@@ -299,7 +299,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             public DownloadTask(Context _context)
             {
                 context = _context;
-                serviceUrl = context.Resources.GetString(Resource.String.webapiurl);
+                serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
                 dialog = new ProgressDialog(context);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();

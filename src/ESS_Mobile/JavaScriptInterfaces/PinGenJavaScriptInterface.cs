@@ -32,9 +32,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
             pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             employeeNumber = _employeeNumber;
-            serviceUrl = context.Resources.GetString(Resource.String.webapiurl);
-            appName = context.Resources.GetString(Resource.String.appName);
-            authUrl = context.Resources.GetString(Resource.String.authwebapiUrl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
+            appName = context.Resources.GetString(Resource.String.ApplicationName);
+            authUrl = context.Resources.GetString(Resource.String.AuthUri);
             employeeName = pref.GetString("empname", "");
             clientUniqueIdentifier = pref.GetString("UniqueId", "");
         }
@@ -72,8 +72,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.authwebapiUrl);
-                appName = context.Resources.GetString(Resource.String.appName);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
+                appName = context.Resources.GetString(Resource.String.ApplicationName);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
             }

@@ -33,7 +33,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             employeeName = pref.GetString("empname", "");
             token = pref.GetString("Token", "");
             clientUniqueIdentifier = pref.GetString("UniqueId", "");
-            serviceUrl = context.Resources.GetString(Resource.String.webapiurl);
+            serviceUrl = context.Resources.GetString(Resource.String.ServiceUri);
         }
         /// <summary>
         /// Getting user  info

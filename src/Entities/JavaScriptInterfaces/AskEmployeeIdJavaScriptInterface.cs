@@ -29,7 +29,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             this.context = _context;
             pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
-            authUrl = this.context.Resources.GetString(Resource.String.AuthUrl);
+            authUrl = this.context.Resources.GetString(Resource.String.AuthUri);
         }
 
         [JavascriptInterface]
@@ -59,7 +59,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             {
                 context = _context;
                 dialog = new ProgressDialog(context);
-                authUrl = context.Resources.GetString(Resource.String.AuthUrl);
+                authUrl = context.Resources.GetString(Resource.String.AuthUri);
                 pref = context.GetSharedPreferences(prefName, FileCreationMode.Private);
                 editor = pref.Edit();
 

@@ -11,7 +11,6 @@ using System.Net.Http.Headers;
 using Android.Widget;
 using Newtonsoft.Json;
 using ESS_Mobile.Models;
-using Android.Graphics;
 
 namespace ESS_Mobile.JavaScriptInterfaces
 {
@@ -44,7 +43,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
             this.pin = pref.GetString("Pin", "");
             this.token = pref.GetString("Token", "");
 
-            this.serviceUrl = this.context.Resources.GetString(Resource.String.ServiceUrl);
+            this.serviceUrl = this.context.Resources.GetString(Resource.String.ServiceUri);
         }
 
         [JavascriptInterface]
