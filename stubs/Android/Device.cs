@@ -50,6 +50,7 @@ namespace Android
         public static Activity Launch(Assembly app)
         {
             App = app;
+            Manifest = XDocument.Load(AppFile("Properties/AndroidManifest.xml"));
             Activities.Clear();
             Type main = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             return Start(main);
@@ -90,7 +91,7 @@ namespace Android
             return Path.Combine(Path.GetDirectoryName(App.Location), path);
         }
 
-        internal static XDocument Manifest => XDocument.Load(AppFile("Properties/AndroidManifest.xml"));
+        internal static XDocument Manifest { get; private set; }
 
         internal static bool Declares(string permission)
         {
