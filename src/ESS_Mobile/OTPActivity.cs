@@ -34,7 +34,7 @@ namespace ESS_Mobile
         {
             try
             {
-                OnCreate(null);
+                base.OnRestart();
             }
             catch (Exception ex)
             {

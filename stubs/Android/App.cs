@@ -58,6 +58,12 @@ namespace Android.App
             return (T)view;
         }
 
+        // The device runs the app on one thread, which is its UI thread.
+        public void RunOnUiThread(Action action)
+        {
+            action();
+        }
+
         public Permission CheckSelfPermission(string permission)
         {
             bool granted = Device.Granted.Contains(permission) || (permission == Manifest.Permission.Internet && Device.Declares(permission));

@@ -9,11 +9,15 @@ namespace ESS_Mobile.Tests
         public void RegisteringAKnownEmployeeSavesThemAndAsksForTheOtp()
         {
             Launch();
+            var askEmpId = Device.TopWebView;
             Page("GetEmployeeDetails", "1001");
             Assert.Equal("1001", Pref("empnum"));
             Assert.Equal("Asha Rao", Pref("empname"));
             AssertTop<OTPActivity>("MyOTPVerification.html");
             Assert.Equal("Asha Rao(1001)", Page("GetEmployeeInfo"));
+
+            Device.Back();
+            Assert.Same(askEmpId, Device.TopWebView);
         }
 
         [Fact]
@@ -40,10 +44,14 @@ namespace ESS_Mobile.Tests
             Page("OTPVerification", first, "xunit");
             AssertTop<OTPActivity>("MyOTPVerification.html");
             Assert.Null(Pref("UniqueId"));
+            Assert.Equal(new[] { "OTP Verification Failed" }, Device.Toasts);
 
+            var otp = Device.TopWebView;
             Page("OTPVerification", second, "xunit");
             Assert.False(string.IsNullOrEmpty(Pref("UniqueId")));
             AssertTop<PinGenActivity>("MyPinGeneration.html");
+            Device.Back();
+            Assert.Same(otp, Device.TopWebView);
         }
 
         [Fact]
@@ -84,6 +92,24 @@ namespace ESS_Mobile.Tests
             Assert.Equal(new[] { "Login Failed" }, Device.Toasts);
             Page("UserVerification", "2222");
             AssertTop<MainActivity>("Dashboard.html");
+        }
+
+        [Fact]
+        public void EachStepToastsItsFailureWhileTheBackEndIsDown()
+        {
+            Launch();
+            WithBackEndDown(() => Page("GetEmployeeDetails", "1001"));
+            Page("GetEmployeeDetails", "1001");
+            WithBackEndDown(() => { Page("OTPVerification", LatestOtp("1001"), "xunit"); Page("ResendOTP"); });
+            Page("OTPVerification", LatestOtp("1001"), "xunit");
+            WithBackEndDown(() => Page("PinSetting", "1357"));
+            Page("PinSetting", "1357");
+            WithBackEndDown(() => { Page("UserVerification", "1357"); Page("RequestforResetPin"); });
+
+            Assert.Equal(new[] { "Mobile Registration Failed, please try again.", "OTP Verification Failed", "Mobile Registration Failed, please try again.",
+                "Pin Registration failed, please try again.", "Login Failed", "PIN reset failed." }, Device.Toasts);
+            Assert.Empty(Device.Dialogs);
+            AssertTop<LoginActivity>("MyLogin.html");
         }
     }
 }

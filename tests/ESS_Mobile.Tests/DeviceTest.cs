@@ -6,6 +6,7 @@ using Android;
 using Android.App;
 using Android.Content;
 using EssServer;
+using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,9 +19,11 @@ namespace ESS_Mobile.Tests
         protected static readonly string AuthUri = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources/values/Strings.xml"))
             .Root.Elements("string").First(e => (string)e.Attribute("name") == "AuthUri").Value;
 
+        static WebApplication backEnd;
+
         static DeviceTest()
         {
-            Server.Start(AuthUri);
+            backEnd = Server.Start(AuthUri);
         }
 
         protected DeviceTest()
@@ -46,6 +49,20 @@ namespace ESS_Mobile.Tests
         protected static void SavePref(string key, string value)
         {
             Device.Top.GetSharedPreferences("MyPref", FileCreationMode.Private).Edit().PutString(key, value).Commit();
+        }
+
+        // Runs the steps with the back end stopped, as on a phone that cannot reach it.
+        protected static void WithBackEndDown(Action steps)
+        {
+            backEnd.StopAsync().Wait();
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                backEnd = Server.Start(AuthUri);
+            }
         }
 
         protected static string LatestOtp(string employeeNumber)

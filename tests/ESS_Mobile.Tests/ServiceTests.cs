@@ -42,9 +42,11 @@ namespace ESS_Mobile.Tests
             Assert.Equal("Senior Engineer", details.Designation);
             Assert.Equal(Pref("EmployeeImage"), details.Base64String);
 
+            var dashboard = Device.TopWebView;
             Page("GotoPaySlipsActivity");
             AssertTop<PaySlipActivity>("PaySlip.html");
             Device.Back();
+            Assert.Same(dashboard, Device.TopWebView);
             Page("GotoMyProfileActivity");
             AssertTop<MyProfileActivity>("MyProfile.html");
             Device.Back();
@@ -88,6 +90,10 @@ namespace ESS_Mobile.Tests
             Assert.Empty(List(Page("GetPaySlipsBasedonYear", "2204", "2303")));
             Assert.Equal("No data available for the selected year, please contact your HR.", Device.Toasts.Last());
 
+            Page("DownloadPaySlip", "2304");
+            Assert.Empty(Device.HandedOn);
+            Assert.DoesNotContain("Download completed.", Device.Toasts);
+
             Page("DownloadPaySlip", "2403");
             string file = Path.Combine(Device.ExternalStorage, "Download", "Payslip_1001_2403.txt");
             Assert.Contains("Net pay: 58660.00", File.ReadAllText(file));
@@ -109,10 +115,31 @@ namespace ESS_Mobile.Tests
             Assert.Equal("", Page("GetForm16BasedonYear", "25"));
             Assert.Equal("Form16_1001_2022-23.txt=23, Form16_1001_2023-24.txt=24", Pairs(Page("GetAllForm16s")));
 
+            Page("DownloadForm16", "25");
+            Assert.Empty(Device.HandedOn);
+            Assert.DoesNotContain("Download completed.", Device.Toasts);
+
             Page("DownloadForm16", "24");
             string file = Path.Combine(Device.ExternalStorage, "Download", "Form16_1001_2023-24.txt");
             Assert.Contains("Tax deducted: 47600.00", File.ReadAllText(file));
             AssertHandedOn("content://com.ralravikemployeeselfservice.belronor.provider/Download/Form16_1001_2023-24.txt", "text/plain");
+        }
+
+        [Fact]
+        public void ScreensAndDownloadsStayUpWhileTheBackEndIsDown()
+        {
+            LogIn("1001");
+            string none = JsonConvert.SerializeObject(new OrganisationDetails());
+            WithBackEndDown(() => Assert.Equal(none, Page("GetEmployeeInfo")));
+            Page("GotoFormSxtActivity");
+            WithBackEndDown(() => { Assert.Equal(none, Page("GetEmployeeInfo")); Page("DownloadForm16", "24"); });
+            Page("GotoDashboard");
+            Page("GotoPaySlipsActivity");
+            WithBackEndDown(() => { Assert.Equal(none, Page("GetEmployeeInfo")); Page("DownloadPaySlip", "2403"); });
+
+            Assert.Empty(Device.Dialogs);
+            Assert.Empty(Device.HandedOn);
+            Assert.DoesNotContain("Download completed.", Device.Toasts);
         }
     }
 }

@@ -90,9 +90,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
             }
             return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
         }
@@ -413,71 +413,79 @@ namespace ESS_Mobile.JavaScriptInterfaces
 
             protected override bool RunInBackground(params string[] @params)
             {
-                using (var client = new HttpClient())
+                try
                 {
-                    string fileContentBase64 = string.Empty;
-                    client.BaseAddress = new Uri(serviceUrl);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
-                    client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                    Uri urls = new Uri(serviceUrl + "form16");
-                    string yearId = @params[1];
-                    string empNumber = @params[0];
-                    string fileName = @params[2];
-                    RegisterMobileDevice sendData = new RegisterMobileDevice();
-                    sendData.employeeNumber = empNumber;
-                    sendData.financialYearId = yearId;
-                    var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                    HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                    if (responceTask.IsSuccessStatusCode)
+                    using (var client = new HttpClient())
                     {
-                        fileName = responceTask.Content.Headers.ContentDisposition.FileName;
-                        if (!String.IsNullOrEmpty(fileName))
+                        string fileContentBase64 = string.Empty;
+                        client.BaseAddress = new Uri(serviceUrl);
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
+                        client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
+                        Uri urls = new Uri(serviceUrl + "form16");
+                        string yearId = @params[1];
+                        string empNumber = @params[0];
+                        string fileName = @params[2];
+                        RegisterMobileDevice sendData = new RegisterMobileDevice();
+                        sendData.employeeNumber = empNumber;
+                        sendData.financialYearId = yearId;
+                        var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                        HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
+                        HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
+                        if (responceTask.IsSuccessStatusCode)
                         {
-                            fileName = fileName.Replace(' ', '_');
-                            fileName = fileName.Replace('"', ' ').Trim();
-                            fileName = System.IO.Path.GetFileName(fileName);
-                        }
-                        using (var stream = new System.IO.MemoryStream())
-                        {
-                            responceTask.Content.CopyToAsync(stream).Wait();
-                            fileContentBase64 = Convert.ToBase64String(stream.ToArray());
-                        }
+                            fileName = responceTask.Content.Headers.ContentDisposition.FileName;
+                            if (!String.IsNullOrEmpty(fileName))
+                            {
+                                fileName = fileName.Replace(' ', '_');
+                                fileName = fileName.Replace('"', ' ').Trim();
+                                fileName = System.IO.Path.GetFileName(fileName);
+                            }
+                            using (var stream = new System.IO.MemoryStream())
+                            {
+                                responceTask.Content.CopyToAsync(stream).Wait();
+                                fileContentBase64 = Convert.ToBase64String(stream.ToArray());
+                            }
 
-                        var path = System.IO.Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, global::Android.OS.Environment.DirectoryDownloads);
-                        var filePath = System.IO.Path.Combine(path, fileName);
-                        var myfile = new Java.IO.File(filePath);
-                        if (!myfile.Exists())
-                        {
-                            myfile.CreateNewFile();
+                            var path = System.IO.Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, global::Android.OS.Environment.DirectoryDownloads);
+                            var filePath = System.IO.Path.Combine(path, fileName);
+                            var myfile = new Java.IO.File(filePath);
+                            if (!myfile.Exists())
+                            {
+                                myfile.CreateNewFile();
+                            }
+                            var stream1 = new Java.IO.FileOutputStream(filePath);
+                            stream1.Write(Convert.FromBase64String(fileContentBase64));
+                            stream1.Flush();
+                            stream1.Close();
+                            Intent intent = new Intent(Intent.ActionView);
+                            Android.Net.Uri uri = FileProvider.GetUriForFile(context, "com.ralravikemployeeselfservice.belronor.provider", myfile);
+                            var extension = MimeTypeMap.GetFileExtensionFromUrl(filePath);
+                            var mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
+                            intent.SetDataAndType(uri, mimeType);
+                            intent.AddFlags(ActivityFlags.NewTask);
+                            intent.AddFlags(ActivityFlags.MultipleTask);
+                            intent.AddFlags(ActivityFlags.GrantReadUriPermission);
+                            Intent resultIntent = Intent.CreateChooser(intent, "Open With");
+                            context.StartActivity(resultIntent);
+                            return true;
                         }
-                        var stream1 = new Java.IO.FileOutputStream(filePath);
-                        stream1.Write(Convert.FromBase64String(fileContentBase64));
-                        stream1.Flush();
-                        stream1.Close();
-                        Intent intent = new Intent(Intent.ActionView);
-                        Android.Net.Uri uri = FileProvider.GetUriForFile(context, "com.ralravikemployeeselfservice.belronor.provider", myfile);
-                        var extension = MimeTypeMap.GetFileExtensionFromUrl(filePath);
-                        var mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
-                        intent.SetDataAndType(uri, mimeType);
-                        intent.AddFlags(ActivityFlags.NewTask);
-                        intent.AddFlags(ActivityFlags.MultipleTask);
-                        intent.AddFlags(ActivityFlags.GrantReadUriPermission);
-                        Intent resultIntent = Intent.CreateChooser(intent, "Open With");
-                        context.StartActivity(resultIntent);
-                    }
-                    else if ((int)responceTask.StatusCode == 500)
-                    {
-                        Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
-                    }
-                    else if ((int)responceTask.StatusCode == 401)
-                    {
-                        Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
+                        else if ((int)responceTask.StatusCode == 500)
+                        {
+                            ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show());
+                        }
+                        else if ((int)responceTask.StatusCode == 401)
+                        {
+                            ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show());
+                        }
                     }
                 }
-                return true;
+                catch (Exception)
+                {
+                    return false;
+                }
+                return false;
             }
 
             protected override void OnPostExecute(bool result)

@@ -155,13 +155,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         }
                         else
                         {
-                            return true;
+                            return false;
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    throw e;
+                    return false;
                 }
             }
 
@@ -407,13 +407,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         }
                         else
                         {
-                            return true;
+                            return false;
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    throw e;
+                    return false;
                 }
             }
 

@@ -143,13 +143,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         }
                         else
                         {
-                            return true;
+                            return false;
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    throw e;
+                    return false;
                 }
             }
 
@@ -227,11 +227,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             }
                         }
                     }
-                    return true;
+                    return false;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    throw e;
+                    return false;
                 }
             }
 

@@ -87,9 +87,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                return JsonConvert.SerializeObject(new OrganisationDetails());
             }
             return JsonConvert.SerializeObject(new OrganisationDetails());
         }
@@ -322,74 +322,82 @@ namespace ESS_Mobile.JavaScriptInterfaces
             /// <returns></returns>
             protected override bool RunInBackground(params string[] @params)
             {
-                using (HttpClient httpClient = new HttpClient())
+                try
                 {
-                    string val = string.Empty;
-                    httpClient.BaseAddress = new Uri(serviceUrl);
-                    httpClient.DefaultRequestHeaders.Accept.Clear();
-                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    httpClient.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
-                    httpClient.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                    Uri requestUri = new Uri(serviceUrl + "payslip");
-                    string YYMM = @params[1];
-                    string employeeNumber = @params[0];
-                    string param = @params[2];
-                    RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
-                    mobileDevice.employeeNumber = employeeNumber;
-                    mobileDevice.YYMM = YYMM;
-                    var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                    HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
-
-                    HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
-                    if (httpResponseMessage.IsSuccessStatusCode)
+                    using (HttpClient httpClient = new HttpClient())
                     {
-                        param = httpResponseMessage.Content.Headers.ContentDisposition.FileName;
-                        using (MemoryStream ms = new MemoryStream())
-                        {
-                            httpResponseMessage.Content.CopyToAsync(ms).Wait();
-                            val = Convert.ToBase64String(ms.ToArray());
-                        }
-                        String extStorageDirectory = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
-                        extStorageDirectory = System.IO.Path.Combine(extStorageDirectory, Android.OS.Environment.DirectoryDownloads);
+                        string val = string.Empty;
+                        httpClient.BaseAddress = new Uri(serviceUrl);
+                        httpClient.DefaultRequestHeaders.Accept.Clear();
+                        httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        httpClient.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
+                        httpClient.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
+                        Uri requestUri = new Uri(serviceUrl + "payslip");
+                        string YYMM = @params[1];
+                        string employeeNumber = @params[0];
+                        string param = @params[2];
+                        RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
+                        mobileDevice.employeeNumber = employeeNumber;
+                        mobileDevice.YYMM = YYMM;
+                        var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
+                        HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
 
-                        string downloadsDirectory = System.IO.Path.GetFullPath(extStorageDirectory);
-                        string path1 = System.IO.Path.GetFullPath(System.IO.Path.Combine(downloadsDirectory, System.IO.Path.GetFileName(param)));
-                        if (!string.Equals(System.IO.Path.GetDirectoryName(path1), downloadsDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar), StringComparison.Ordinal))
+                        HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
+                        if (httpResponseMessage.IsSuccessStatusCode)
                         {
-                            return false;
-                        }
+                            param = httpResponseMessage.Content.Headers.ContentDisposition.FileName;
+                            using (MemoryStream ms = new MemoryStream())
+                            {
+                                httpResponseMessage.Content.CopyToAsync(ms).Wait();
+                                val = Convert.ToBase64String(ms.ToArray());
+                            }
+                            String extStorageDirectory = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+                            extStorageDirectory = System.IO.Path.Combine(extStorageDirectory, Android.OS.Environment.DirectoryDownloads);
 
-                        Java.IO.File file = new Java.IO.File(path1);
-                        if (!file.Exists())
-                        {
-                            file.CreateNewFile();
+                            string downloadsDirectory = System.IO.Path.GetFullPath(extStorageDirectory);
+                            string path1 = System.IO.Path.GetFullPath(System.IO.Path.Combine(downloadsDirectory, System.IO.Path.GetFileName(param)));
+                            if (!string.Equals(System.IO.Path.GetDirectoryName(path1), downloadsDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar), StringComparison.Ordinal))
+                            {
+                                return false;
+                            }
+
+                            Java.IO.File file = new Java.IO.File(path1);
+                            if (!file.Exists())
+                            {
+                                file.CreateNewFile();
+                            }
+                            Java.IO.FileOutputStream stream = new Java.IO.FileOutputStream(path1);
+                            byte[] data = Convert.FromBase64String(val);
+                            stream.Write(data);
+                            stream.Flush();
+                            stream.Close();
+                            var intent = new Intent(Intent.ActionView);
+                            Android.Net.Uri path = Android.Support.V4.Content.FileProvider.GetUriForFile(context,
+                               "com.example.payslipviewer.provider", file);
+                            var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(path1));
+                            intent.SetDataAndType(path, mimeType);
+                            intent.AddFlags(ActivityFlags.NewTask);
+                            intent.AddFlags(ActivityFlags.MultipleTask);
+                            intent.AddFlags(ActivityFlags.GrantReadUriPermission);
+                            var showDoc = Intent.CreateChooser(intent, "Open With");
+                            context.StartActivity(showDoc);
+                            return true;
                         }
-                        Java.IO.FileOutputStream stream = new Java.IO.FileOutputStream(path1);
-                        byte[] data = Convert.FromBase64String(val);
-                        stream.Write(data);
-                        stream.Flush();
-                        stream.Close();
-                        var intent = new Intent(Intent.ActionView);
-                        Android.Net.Uri path = Android.Support.V4.Content.FileProvider.GetUriForFile(context,
-                           "com.example.payslipviewer.provider", file);
-                        var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(path1));
-                        intent.SetDataAndType(path, mimeType);
-                        intent.AddFlags(ActivityFlags.NewTask);
-                        intent.AddFlags(ActivityFlags.MultipleTask);
-                        intent.AddFlags(ActivityFlags.GrantReadUriPermission);
-                        var showDoc = Intent.CreateChooser(intent, "Open With");
-                        context.StartActivity(showDoc);
-                    }
-                    else if (httpResponseMessage.StatusCode == System.Net.HttpStatusCode.InternalServerError)
-                    {
-                        Android.Widget.Toast.MakeText(context, "Error occured while loading data, please try again.", Android.Widget.ToastLength.Short).Show();
-                    }
-                    else if (httpResponseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
-                    {
-                        Android.Widget.Toast.MakeText(context, "You are not authorized", Android.Widget.ToastLength.Short).Show();
+                        else if (httpResponseMessage.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                        {
+                            ((Activity)context).RunOnUiThread(() => Android.Widget.Toast.MakeText(context, "Error occured while loading data, please try again.", Android.Widget.ToastLength.Short).Show());
+                        }
+                        else if (httpResponseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                        {
+                            ((Activity)context).RunOnUiThread(() => Android.Widget.Toast.MakeText(context, "You are not authorized", Android.Widget.ToastLength.Short).Show());
+                        }
                     }
                 }
-                return true;
+                catch (Exception)
+                {
+                    return false;
+                }
+                return false;
             }
             /// <summary>
             /// Post operation after download

@@ -131,12 +131,12 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                     return false;
                             }
                         }
-                        return true;
+                        return false;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    throw ex;
+                    return false;
                 }
             }
             /// <summary>

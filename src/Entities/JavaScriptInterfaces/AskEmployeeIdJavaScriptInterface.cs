@@ -119,12 +119,12 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 }
                             }
                         }
-                    return true;
+                    return false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
-                    throw ex;
+                    return false;
                 }
             }
 

@@ -105,10 +105,10 @@ namespace ESS_Mobile.JavaScriptInterfaces
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
-               throw ex;
+               return JsonConvert.SerializeObject(new OrganisationDetails());
             }
             return JsonConvert.SerializeObject(new OrganisationDetails());
         }
