@@ -19,7 +19,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.AskEmpId);
             empWebView = FindViewById<WebView>(Resource.Id.empWebView);
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             empWebView.Settings.JavaScriptEnabled = true;
             empWebView.Settings.LightTouchEnabled = true;

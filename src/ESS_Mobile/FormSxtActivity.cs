@@ -22,7 +22,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.FormSxt);
             formSxtwebView = FindViewById<WebView>(Resource.Id.formSxtwebView);
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             string empNum = pref.GetString("empnum", "");
             string empName = pref.GetString("empname", "");

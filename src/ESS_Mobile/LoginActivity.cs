@@ -20,7 +20,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);            
             SetContentView(Resource.Layout.Login);
             loginWebView = FindViewById<WebView>(Resource.Id.loginWebView);            
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             string pin = pref.GetString("Pin", "");
             if (string.IsNullOrEmpty(pin))

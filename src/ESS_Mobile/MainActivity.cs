@@ -29,7 +29,7 @@ namespace ESS_Mobile
             SetContentView(Resource.Layout.Main);
             dashBoardWebView = FindViewById<WebView>(Resource.Id.dashBoardWebView);
             CheckforVersion();
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, Android.Content.FileCreationMode.Private);
             editor = pref.Edit();
             string empNum = pref.GetString("empnum", "");
             string empName = pref.GetString("empname", "");            

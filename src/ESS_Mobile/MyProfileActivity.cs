@@ -20,7 +20,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.Profile);
             profileWebView = FindViewById<WebView>(Resource.Id.profileWebView);            
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             profileWebView.Settings.JavaScriptEnabled = true;
             profileWebView.Settings.LightTouchEnabled = true;

@@ -19,7 +19,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.OTP);
             oTPWebView = FindViewById<WebView>(Resource.Id.oTPWebView);
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();            
             string empNum = pref.GetString("empnum", "");
             oTPWebView.Settings.JavaScriptEnabled = true;

@@ -18,7 +18,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.PaySlip);
             paySlipWebView = FindViewById<WebView>(Resource.Id.paySlipWebView);
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();           
             paySlipWebView.Settings.JavaScriptEnabled = true;
             paySlipWebView.Settings.LightTouchEnabled = true;

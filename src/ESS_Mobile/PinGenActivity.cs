@@ -19,7 +19,7 @@ namespace ESS_Mobile
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.PinGen);
             pinGenWebView = FindViewById<WebView>(Resource.Id.pinGenWebView);
-            pref = GetSharedPreferences(prefName, 0);
+            pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
             string empNum = pref.GetString("empnum", "");            
             pinGenWebView.Settings.JavaScriptEnabled = true;
