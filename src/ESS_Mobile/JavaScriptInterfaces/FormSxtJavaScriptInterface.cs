@@ -78,12 +78,12 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             return Newtonsoft.Json.JsonConvert.SerializeObject(details);
                         }
                     }
-                    else if ((int)responceTask.StatusCode == 500)
+                    else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                     {
                         Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                         return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
                     }
-                    else if ((int)responceTask.StatusCode == 401)
+                    else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                     {
                         Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
                         return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
@@ -151,13 +151,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                     this.dialog.Hide();
                                     return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                                 }
-                                else if ((int)responceTask.StatusCode == 500)
+                                else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                                 {
                                     this.dialog.Hide();
                                     Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                     return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                                 }
-                                else if ((int)responceTask.StatusCode == 401)
+                                else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                                 {
                                     this.dialog.Hide();
                                     Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -227,13 +227,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 this.dialog.Hide();
                                 return result;
                             }
-                            else if ((int)responceTask.StatusCode == 500)
+                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                 return result;
                             }
-                            else if ((int)responceTask.StatusCode == 401)
+                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -315,13 +315,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 this.dialog.Hide();
                                 return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                             }
-                            else if ((int)responceTask.StatusCode == 500)
+                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                 return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                             }
-                            else if ((int)responceTask.StatusCode == 401)
+                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -471,11 +471,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             context.StartActivity(resultIntent);
                             return true;
                         }
-                        else if ((int)responceTask.StatusCode == 500)
+                        else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
                             ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show());
                         }
-                        else if ((int)responceTask.StatusCode == 401)
+                        else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show());
                         }

@@ -217,11 +217,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                     editor.Commit();
                                 }
                             }
-                            else if ((int)postResponse.StatusCode == 500)
+                            else if (postResponse.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                             {
                                 resultMessage = "Error occured while loading data, please try again.";
                             }
-                            else if ((int)postResponse.StatusCode == 401)
+                            else if (postResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 resultMessage = "You are not authorized";
                             }
@@ -274,11 +274,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 editor.Commit();
                             }
                         }
-                        else if ((int)postResponse.StatusCode == 500)
+                        else if (postResponse.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
                             resultMessage = "Error occured while loading data, please try again.";
                         }
-                        else if ((int)postResponse.StatusCode == 401)
+                        else if (postResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             resultMessage = "You are not authorized";
                         }
@@ -323,11 +323,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 editor.Commit();
                             }
                         }
-                        else if ((int)postResponse.StatusCode == 500)
+                        else if (postResponse.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
                             resultMessage = "Error occured while loading data, please try again.";
                         }
-                        else if ((int)postResponse.StatusCode == 401)
+                        else if (postResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             resultMessage = "You are not authorized";
                         }
