@@ -24,10 +24,6 @@ namespace ESS_Mobile
             formSxtwebView = FindViewById<WebView>(Resource.Id.formSxtwebView);
             pref = GetSharedPreferences(prefName, FileCreationMode.Private);
             editor = pref.Edit();
-            string empNum = pref.GetString("empnum", "");
-            string empName = pref.GetString("empname", "");
-            string id = pref.GetString("UniqueId", "");
-            string token = pref.GetString("token", "");
             formSxtwebView.Settings.JavaScriptEnabled = true;
             formSxtwebView.Settings.LightTouchEnabled = true;
             formSxtwebView.SetWebChromeClient(new WebChromeClient());

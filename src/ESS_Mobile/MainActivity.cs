@@ -46,8 +46,6 @@ namespace ESS_Mobile
         {
             if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
             {
-                string[] permissions = {Manifest.Permission.WriteExternalStorage,Manifest.Permission.Internet,Manifest.Permission.ReadExternalStorage,Manifest.Permission.ReadPhoneState };
-
                 if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) != Permission.Granted)
                 {
                     RequestPermissions(new string[] { Manifest.Permission.WriteExternalStorage }, WRITE_EXTERNAL_STORAGE_PERMISSION);

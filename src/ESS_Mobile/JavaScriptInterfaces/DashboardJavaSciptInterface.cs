@@ -81,10 +81,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         {
                             orgDetails.EmployeeName = employeeName;
 
-                            string image = pref.GetString("EmployeeImage", "");
-
-
-                            orgDetails.Base64String = image;
+                            orgDetails.Base64String = pref.GetString("EmployeeImage", "");
 
                             return JsonConvert.SerializeObject(orgDetails);
                         }

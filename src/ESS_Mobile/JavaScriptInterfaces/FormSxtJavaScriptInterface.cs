@@ -73,8 +73,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         if (details != null)
                         {
                             details.EmployeeName = employeeName;
-                            string imgPath = pref.GetString("EmployeeImage", "");
-                            details.Base64String = imgPath;
+                            details.Base64String = pref.GetString("EmployeeImage", "");
                             return Newtonsoft.Json.JsonConvert.SerializeObject(details);
                         }
                     }

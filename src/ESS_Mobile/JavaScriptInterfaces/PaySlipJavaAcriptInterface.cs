@@ -72,8 +72,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         if (orgdetails != null)
                         {
                             orgdetails.EmployeeName = employeeName;
-                            string imageFormat = pref.GetString("EmployeeImage", "");
-                            orgdetails.Base64String = imageFormat;
+                            orgdetails.Base64String = pref.GetString("EmployeeImage", "");
                             return JsonConvert.SerializeObject(orgdetails);
                         }
                     }
