@@ -59,16 +59,16 @@ namespace ESS_Mobile.JavaScriptInterfaces
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
                     client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                    Uri urls = new Uri(serviceUrl + "myOrganisationDetails");
+                    Uri requestUri = new Uri(serviceUrl + "myOrganisationDetails");
 
                     RegisterMobileDevice sendData = new RegisterMobileDevice();
                     sendData.employeeNumber = employeeNumber;
-                    var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                    HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                    if (responceTask.IsSuccessStatusCode)
+                    var json = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                    HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
+                    if (response.IsSuccessStatusCode)
                     {
-                        string result = responceTask.Content.ReadAsStringAsync().Result;
+                        string result = response.Content.ReadAsStringAsync().Result;
                         OrganisationDetails details = Newtonsoft.Json.JsonConvert.DeserializeObject<OrganisationDetails>(result);
                         if (details != null)
                         {
@@ -77,12 +77,12 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             return Newtonsoft.Json.JsonConvert.SerializeObject(details);
                         }
                     }
-                    else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                    else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                     {
                         Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                         return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
                     }
-                    else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                     {
                         Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
                         return Newtonsoft.Json.JsonConvert.SerializeObject(new OrganisationDetails());
@@ -120,15 +120,15 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                                 client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
                                 client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                                Uri urls = new Uri(serviceUrl + "form16yearlist");
+                                Uri requestUri = new Uri(serviceUrl + "form16yearlist");
                                 RegisterMobileDevice sendData = new RegisterMobileDevice();
                                 sendData.employeeNumber = employeeNumber;
-                                var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                                HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                                HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                                if (responceTask.IsSuccessStatusCode)
+                                var json = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                                HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                                HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
+                                if (response.IsSuccessStatusCode)
                                 {
-                                    string result = responceTask.Content.ReadAsStringAsync().Result;
+                                    string result = response.Content.ReadAsStringAsync().Result;
                                     yearList = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
                                     if (yearList == null || yearList.Count == 0)
                                     {
@@ -150,13 +150,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                     this.dialog.Hide();
                                     return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                                 }
-                                else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                                else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                                 {
                                     this.dialog.Hide();
                                     Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                     return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                                 }
-                                else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                                else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                                 {
                                     this.dialog.Hide();
                                     Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -206,16 +206,16 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                             client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
                             client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                            Uri urls = new Uri(serviceUrl + "form16fileName");
+                            Uri requestUri = new Uri(serviceUrl + "form16fileName");
                             RegisterMobileDevice sendData = new RegisterMobileDevice();
                             sendData.employeeNumber = employeeNumber;
                             sendData.financialYearId = yearId;
-                            var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                            HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                            HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                            if (responceTask.IsSuccessStatusCode)
+                            var json = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                            HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                            HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
+                            if (response.IsSuccessStatusCode)
                             {
-                                string fileName = responceTask.Content.ReadAsStringAsync().Result;
+                                string fileName = response.Content.ReadAsStringAsync().Result;
                                 if (string.IsNullOrWhiteSpace(fileName))
                                 {
                                     this.dialog.Hide();
@@ -226,13 +226,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 this.dialog.Hide();
                                 return result;
                             }
-                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                            else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                 return result;
                             }
-                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                            else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -278,15 +278,15 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                             client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
                             client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                            Uri urls = new Uri(serviceUrl + "form16fileNames");
+                            Uri requestUri = new Uri(serviceUrl + "form16fileNames");
                             RegisterMobileDevice sendData = new RegisterMobileDevice();
                             sendData.employeeNumber = employeeNumber;
-                            var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                            HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                            HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                            if (responceTask.IsSuccessStatusCode)
+                            var json = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                            HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                            HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
+                            if (response.IsSuccessStatusCode)
                             {
-                                string fileNamesData = responceTask.Content.ReadAsStringAsync().Result;
+                                string fileNamesData = response.Content.ReadAsStringAsync().Result;
                                 if (string.IsNullOrWhiteSpace(fileNamesData))
                                 {
                                     this.dialog.Hide();
@@ -314,13 +314,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                                 this.dialog.Hide();
                                 return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                             }
-                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                            else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show();
                                 return Newtonsoft.Json.JsonConvert.SerializeObject(new List<KeyValuePair>());
                             }
-                            else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                            else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 this.dialog.Hide();
                                 Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show();
@@ -422,19 +422,19 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         client.DefaultRequestHeaders.Add("AUTH_TOKEN", token);
                         client.DefaultRequestHeaders.Add("CLIENT_IDENTIFIER", clientUniqueIdentifier);
-                        Uri urls = new Uri(serviceUrl + "form16");
+                        Uri requestUri = new Uri(serviceUrl + "form16");
                         string yearId = @params[1];
                         string empNumber = @params[0];
                         string fileName = @params[2];
                         RegisterMobileDevice sendData = new RegisterMobileDevice();
                         sendData.employeeNumber = empNumber;
                         sendData.financialYearId = yearId;
-                        var jsons = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
-                        HttpContent c = new StringContent(jsons, System.Text.Encoding.UTF8, "application/json");
-                        HttpResponseMessage responceTask = client.PostAsync(urls, c).Result;
-                        if (responceTask.IsSuccessStatusCode)
+                        var json = Newtonsoft.Json.JsonConvert.SerializeObject(sendData);
+                        HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                        HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
+                        if (response.IsSuccessStatusCode)
                         {
-                            fileName = responceTask.Content.Headers.ContentDisposition.FileName;
+                            fileName = response.Content.Headers.ContentDisposition.FileName;
                             if (!String.IsNullOrEmpty(fileName))
                             {
                                 fileName = fileName.Replace(' ', '_');
@@ -443,7 +443,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             }
                             using (var stream = new System.IO.MemoryStream())
                             {
-                                responceTask.Content.CopyToAsync(stream).Wait();
+                                response.Content.CopyToAsync(stream).Wait();
                                 fileContentBase64 = Convert.ToBase64String(stream.ToArray());
                             }
 
@@ -470,11 +470,11 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             context.StartActivity(resultIntent);
                             return true;
                         }
-                        else if (responceTask.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                        else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
                             ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "Error occured while loading data, please try again.", ToastLength.Short).Show());
                         }
-                        else if (responceTask.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                        else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             ((Activity)this.context).RunOnUiThread(() => Toast.MakeText(this.context, "You are not authorized", ToastLength.Short).Show());
                         }
