@@ -325,7 +325,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                 {
                     using (HttpClient httpClient = new HttpClient())
                     {
-                        string val = string.Empty;
+                        string fileContentBase64 = string.Empty;
                         httpClient.BaseAddress = new Uri(serviceUrl);
                         httpClient.DefaultRequestHeaders.Accept.Clear();
                         httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -334,7 +334,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         Uri requestUri = new Uri(serviceUrl + "payslip");
                         string YYMM = @params[1];
                         string employeeNumber = @params[0];
-                        string param = @params[2];
+                        string fileName = @params[2];
                         RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                         mobileDevice.employeeNumber = employeeNumber;
                         mobileDevice.YYMM = YYMM;
@@ -344,37 +344,37 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                         if (httpResponseMessage.IsSuccessStatusCode)
                         {
-                            param = httpResponseMessage.Content.Headers.ContentDisposition.FileName;
+                            fileName = httpResponseMessage.Content.Headers.ContentDisposition.FileName;
                             using (MemoryStream ms = new MemoryStream())
                             {
                                 httpResponseMessage.Content.CopyToAsync(ms).Wait();
-                                val = Convert.ToBase64String(ms.ToArray());
+                                fileContentBase64 = Convert.ToBase64String(ms.ToArray());
                             }
                             String extStorageDirectory = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
                             extStorageDirectory = System.IO.Path.Combine(extStorageDirectory, Android.OS.Environment.DirectoryDownloads);
 
                             string downloadsDirectory = System.IO.Path.GetFullPath(extStorageDirectory);
-                            string path1 = System.IO.Path.GetFullPath(System.IO.Path.Combine(downloadsDirectory, System.IO.Path.GetFileName(param)));
-                            if (!string.Equals(System.IO.Path.GetDirectoryName(path1), downloadsDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar), StringComparison.Ordinal))
+                            string filePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(downloadsDirectory, System.IO.Path.GetFileName(fileName)));
+                            if (!string.Equals(System.IO.Path.GetDirectoryName(filePath), downloadsDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar), StringComparison.Ordinal))
                             {
                                 return false;
                             }
 
-                            Java.IO.File file = new Java.IO.File(path1);
+                            Java.IO.File file = new Java.IO.File(filePath);
                             if (!file.Exists())
                             {
                                 file.CreateNewFile();
                             }
-                            Java.IO.FileOutputStream stream = new Java.IO.FileOutputStream(path1);
-                            byte[] data = Convert.FromBase64String(val);
+                            Java.IO.FileOutputStream stream = new Java.IO.FileOutputStream(filePath);
+                            byte[] data = Convert.FromBase64String(fileContentBase64);
                             stream.Write(data);
                             stream.Flush();
                             stream.Close();
                             var intent = new Intent(Intent.ActionView);
-                            Android.Net.Uri path = Android.Support.V4.Content.FileProvider.GetUriForFile(context,
+                            Android.Net.Uri uri = Android.Support.V4.Content.FileProvider.GetUriForFile(context,
                                "com.example.payslipviewer.provider", file);
-                            var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(path1));
-                            intent.SetDataAndType(path, mimeType);
+                            var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(filePath));
+                            intent.SetDataAndType(uri, mimeType);
                             intent.AddFlags(ActivityFlags.NewTask);
                             intent.AddFlags(ActivityFlags.MultipleTask);
                             intent.AddFlags(ActivityFlags.GrantReadUriPermission);
