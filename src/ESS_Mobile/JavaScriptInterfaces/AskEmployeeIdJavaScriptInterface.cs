@@ -40,8 +40,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                 Toast.MakeText(context, "Please enter your Employee ID", ToastLength.Short).Show();
             else 
             {
-                DeviceRegistration d = new DeviceRegistration(context);
-                d.Execute(empnum);
+                DeviceRegistration task = new DeviceRegistration(context);
+                task.Execute(empnum);
             }
         }
 

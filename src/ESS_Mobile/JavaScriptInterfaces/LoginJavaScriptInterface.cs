@@ -109,10 +109,10 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         //  HTTP POST
                         Uri url = new Uri(authUrl + "api/mobile/ValidatePIN");
 
-                        var t = new RegisterMobileDevice();
-                        t.clientUniqueIdentifier = clientIdentifier;
-                        t.pin = pin;
-                        var json = JsonConvert.SerializeObject(t);
+                        var mobileDevice = new RegisterMobileDevice();
+                        mobileDevice.clientUniqueIdentifier = clientIdentifier;
+                        mobileDevice.pin = pin;
+                        var json = JsonConvert.SerializeObject(mobileDevice);
                         var content = new StringContent(json, Encoding.UTF8, "application/json");
                         // push the post content and url the poste response will hold the response
                         var postResponse = client.PostAsync(url, content).Result;
@@ -195,9 +195,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             Uri url = new Uri(serviceUrl + "mydetails");
 
 
-                            var t = new RegisterMobileDevice();
-                            t.employeeNumber = employeeNumber;
-                            var json = JsonConvert.SerializeObject(t);
+                            var mobileDevice = new RegisterMobileDevice();
+                            mobileDevice.employeeNumber = employeeNumber;
+                            var json = JsonConvert.SerializeObject(mobileDevice);
                             var content = new StringContent(json, Encoding.UTF8, "application/json");
                             // push the post content and url the poste response will hold the response
                             var postResponse = client.PostAsync(url, content).Result;
@@ -256,9 +256,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         Uri url = new Uri(serviceUrl + "myOrganisationDetails");
 
 
-                        var t = new RegisterMobileDevice();
-                        t.employeeNumber = employeeNumber;
-                        var json = JsonConvert.SerializeObject(t);
+                        var mobileDevice = new RegisterMobileDevice();
+                        mobileDevice.employeeNumber = employeeNumber;
+                        var json = JsonConvert.SerializeObject(mobileDevice);
                         var content = new StringContent(json, Encoding.UTF8, "application/json");
                         // push the post content and url the poste response will hold the response
                         var postResponse = client.PostAsync(url, content).Result;
@@ -305,9 +305,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
 
                         //  HTTP POST
                         Uri url = new Uri(serviceUrl + "pictureBase64");
-                        var t = new RegisterMobileDevice();
-                        t.employeeNumber = employeeNumber;
-                        var json = JsonConvert.SerializeObject(t);
+                        var mobileDevice = new RegisterMobileDevice();
+                        mobileDevice.employeeNumber = employeeNumber;
+                        var json = JsonConvert.SerializeObject(mobileDevice);
                         var content = new StringContent(json, Encoding.UTF8, "application/json");
                         // push the post content and url the poste response will hold the response
                         var postResponse = client.PostAsync(url, content).Result;
@@ -379,9 +379,9 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         Uri url = new Uri(authUrl + "api/mobile/RequestToResetPIN");
 
 
-                        RegisterMobileDevice t = new RegisterMobileDevice();
-                        t.clientUniqueIdentifier = clientUniqueIdentifier;
-                        var json = JsonConvert.SerializeObject(t);
+                        RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
+                        mobileDevice.clientUniqueIdentifier = clientUniqueIdentifier;
+                        var json = JsonConvert.SerializeObject(mobileDevice);
                         var content = new StringContent(json, Encoding.UTF8, "application/json");
                         // push the post content and url the poste response will hold the response
                         var postResponse = client.PostAsync(url, content).Result;

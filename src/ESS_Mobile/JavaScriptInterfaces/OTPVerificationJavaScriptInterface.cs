@@ -99,7 +99,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         client.BaseAddress = new Uri(authUrl);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        RegisterMobileDevice t = new RegisterMobileDevice();
+                        RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
 
 
                         //  HTTP POST
@@ -110,17 +110,17 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         if (!string.IsNullOrEmpty(requestFor))
                         {
                             url = new Uri(authUrl + "api/mobile/ValidateOTPToResetPIN");
-                            t.clientUniqueIdentifier = requestFor;
-                            t.otp = otp;
+                            mobileDevice.clientUniqueIdentifier = requestFor;
+                            mobileDevice.otp = otp;
                         }
                         else
                         {
-                            t.employeeNumber = empNumber;
-                            t.appName = appName;
-                            t.otp = otp;
-                            t.userAgent = useragent;
+                            mobileDevice.employeeNumber = empNumber;
+                            mobileDevice.appName = appName;
+                            mobileDevice.otp = otp;
+                            mobileDevice.userAgent = useragent;
                         }
-                        var json = JsonConvert.SerializeObject(t);
+                        var json = JsonConvert.SerializeObject(mobileDevice);
                         var content = new StringContent(json, Encoding.UTF8, "application/json");
                         // push the post content and url the poste response will hold the response
                         var postResponse = client.PostAsync(url, content).Result;
@@ -130,8 +130,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             var content1 = postResponse.Content.ReadAsStringAsync().Result;
                             if (content1 == null || content1 != "True")
                             {
-                                t = JsonConvert.DeserializeObject<RegisterMobileDevice>(content1);
-                                editor.PutString("UniqueId", t.clientUniqueIdentifier);
+                                mobileDevice = JsonConvert.DeserializeObject<RegisterMobileDevice>(content1);
+                                editor.PutString("UniqueId", mobileDevice.clientUniqueIdentifier);
                                 editor.Commit();
                             }
 
@@ -189,10 +189,10 @@ namespace ESS_Mobile.JavaScriptInterfaces
             protected override bool RunInBackground(params string[] @params)
             {
                 string employeeNumber = @params[0];
-                RegisterMobileDevice t = new RegisterMobileDevice();
-                t.employeeNumber = employeeNumber;
-                t.appName = "ESS";
-                var json = JsonConvert.SerializeObject(t);
+                RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
+                mobileDevice.employeeNumber = employeeNumber;
+                mobileDevice.appName = "ESS";
+                var json = JsonConvert.SerializeObject(mobileDevice);
                 try
                 {
 
@@ -212,13 +212,13 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         if (postResponse.IsSuccessStatusCode)
                         {
                             var content1 = postResponse.Content.ReadAsStringAsync().Result;
-                            t = JsonConvert.DeserializeObject<RegisterMobileDevice>(content1);
-                            if (t != null)
+                            mobileDevice = JsonConvert.DeserializeObject<RegisterMobileDevice>(content1);
+                            if (mobileDevice != null)
                             {
-                                if (t.result == "True")
+                                if (mobileDevice.result == "True")
                                 {
                                     editor.PutString("empnum", employeeNumber);
-                                    editor.PutString("empname", t.employeeName);
+                                    editor.PutString("empname", mobileDevice.employeeName);
                                     editor.Commit();
                                     return true;
                                 }

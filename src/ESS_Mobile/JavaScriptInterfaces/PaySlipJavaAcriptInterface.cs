@@ -60,8 +60,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                     Uri requestUri = new Uri(serviceUrl + "myOrganisationDetails");
                     RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                     mobileDevice.employeeNumber = employeeNumber;
-                    var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                    HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                    var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                    HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
                     HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                     if (httpResponseMessage.IsSuccessStatusCode)
@@ -121,8 +121,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
 
                             RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                             mobileDevice.employeeNumber = employeeNumber;
-                            var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                            HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                            var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                            HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
                             HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                             if (httpResponseMessage.IsSuccessStatusCode)
@@ -208,8 +208,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             mobileDevice.employeeNumber = employeeNumber;
                             mobileDevice.startYYMM = startYYMM;
                             mobileDevice.endYYMM = endYYMM;
-                            var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                            HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                            var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                            HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
                             HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                             if (httpResponseMessage.IsSuccessStatusCode)
@@ -338,8 +338,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                         RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                         mobileDevice.employeeNumber = employeeNumber;
                         mobileDevice.YYMM = YYMM;
-                        var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                        HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                        var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                        HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
                         HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                         if (httpResponseMessage.IsSuccessStatusCode)

@@ -96,20 +96,20 @@ namespace ESS_Mobile.JavaScriptInterfaces
                 string strPin = @params[1];
                 try
                 {
-                    using (var httpClienttoken = new HttpClient())
+                    using (var httpClient = new HttpClient())
                     {
-                        httpClienttoken.BaseAddress = new Uri(authUrl);
-                        httpClienttoken.DefaultRequestHeaders.Accept.Clear();
-                        httpClienttoken.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        httpClient.BaseAddress = new Uri(authUrl);
+                        httpClient.DefaultRequestHeaders.Accept.Clear();
+                        httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
                         Uri requestUri = new Uri(authUrl + "api/mobile/SetPIN");
                         RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                         mobileDevice.clientUniqueIdentifier = clientUniqueIdentifier;
                         mobileDevice.pin = strPin;
-                        var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                        HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                        var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                        HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
-                        HttpResponseMessage httpResponseMessage = httpClienttoken.PostAsync(requestUri, content).Result;
+                        HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                         if (httpResponseMessage.IsSuccessStatusCode)
                         {
                             string det = httpResponseMessage.Content.ReadAsStringAsync().Result;

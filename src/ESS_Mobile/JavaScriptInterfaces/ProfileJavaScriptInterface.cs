@@ -66,8 +66,8 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             Uri requestUri = new Uri(serviceUrl + "mydetails");
                             RegisterMobileDevice mobileDevice = new RegisterMobileDevice();
                             mobileDevice.employeeNumber = employeeNumber;
-                            var jsonSerailizedModel = JsonConvert.SerializeObject(mobileDevice);
-                            HttpContent content = new StringContent(jsonSerailizedModel, Encoding.UTF8, "application/json");
+                            var jsonSerializedModel = JsonConvert.SerializeObject(mobileDevice);
+                            HttpContent content = new StringContent(jsonSerializedModel, Encoding.UTF8, "application/json");
 
                             HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
                             if (httpResponseMessage.IsSuccessStatusCode)
