@@ -354,8 +354,7 @@ namespace ESS_Mobile.JavaScriptInterfaces
                 try
                 {
                     DownloadTask task = new DownloadTask(this.context);
-                    string[] data = { employeeNumber, yearId, "" };
-                    task.Execute(data);
+                    task.Execute(employeeNumber, yearId, "");
                 }
                 catch (Exception ex)
                 {
