@@ -35,9 +35,9 @@ namespace ESS_Mobile
             {
                 base.OnRestart();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }
     }        

@@ -44,9 +44,9 @@ namespace ESS_Mobile
             {
                 OnCreate(null);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }
     }    

@@ -53,18 +53,18 @@ namespace ESS_Mobile
 
                 if (CheckSelfPermission(Manifest.Permission.Internet) != Permission.Granted)
                 {
-                    RequestPermissions(new string[] { Manifest.Permission.WriteExternalStorage }, INTERNET_PERMISSION);
+                    RequestPermissions(new string[] { Manifest.Permission.Internet }, INTERNET_PERMISSION);
                 }
 
                 if (CheckSelfPermission(Manifest.Permission.ReadExternalStorage) != Permission.Granted)
                 {
-                    RequestPermissions(new string[] { Manifest.Permission.ReadExternalStorage }, READ_PHONESTATE_PERMISSION);
+                    RequestPermissions(new string[] { Manifest.Permission.ReadExternalStorage }, READ_EXTERNAL_STORAGE_PERMISSION);
 
                 }
 
                 if (CheckSelfPermission(Manifest.Permission.ReadPhoneState) != Permission.Granted)
                 {                    
-                    RequestPermissions(new string[] { Manifest.Permission.ReadPhoneState }, READ_EXTERNAL_STORAGE_PERMISSION);
+                    RequestPermissions(new string[] { Manifest.Permission.ReadPhoneState }, READ_PHONESTATE_PERMISSION);
                 }
                 return;
             }                        
@@ -105,11 +105,11 @@ namespace ESS_Mobile
                     {
                         if (grantResults[0] == Permission.Granted)
                         {
-                            Toast.MakeText(this, "Write External Storage Access is given", ToastLength.Short).Show();
+                            Toast.MakeText(this, "Internet Access is given", ToastLength.Short).Show();
                         }
                         else
                         {
-                            Toast.MakeText(this, "Write External Storage Access Denied", ToastLength.Short).Show();
+                            Toast.MakeText(this, "Internet Access Denied", ToastLength.Short).Show();
                         }
                     }break;
                 case READ_PHONESTATE_PERMISSION:
@@ -117,11 +117,11 @@ namespace ESS_Mobile
                     {
                         if (grantResults[0] == Permission.Granted)
                         {
-                            Toast.MakeText(this, "Read External Storage Access is given", ToastLength.Short).Show();
+                            Toast.MakeText(this, "Read Phone State Access is given", ToastLength.Short).Show();
                         }
                         else
                         {
-                            Toast.MakeText(this, "Read External Storage Access Denied", ToastLength.Short).Show();
+                            Toast.MakeText(this, "Read Phone State Access Denied", ToastLength.Short).Show();
                         }
                     }
                     break;                
@@ -133,9 +133,9 @@ namespace ESS_Mobile
             {
                 base.OnRestart();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }        
     }    

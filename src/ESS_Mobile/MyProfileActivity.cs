@@ -36,9 +36,9 @@ namespace ESS_Mobile
             {
                 base.OnRestart();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }
     }    

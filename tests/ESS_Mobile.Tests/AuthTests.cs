@@ -26,7 +26,8 @@ namespace ESS_Mobile.Tests
             Launch();
             Page("GetEmployeeDetails", "");
             Page("GetEmployeeDetails", "9999");
-            Assert.Equal(new[] { "Please enter your Employee ID", "Mobile Registration Failed, please try again." }, Device.Toasts);
+            WithBackEndAnsweringNotFound(() => Page("GetEmployeeDetails", "1001"));
+            Assert.Equal(new[] { "Please enter your Employee ID", "Mobile Registration Failed, please try again.", "Mobile Registration Failed, please try again." }, Device.Toasts);
             AssertTop<AskEmpIdActivity>("AskEmpId.html");
             Assert.Null(Pref("empnum"));
         }
@@ -68,7 +69,9 @@ namespace ESS_Mobile.Tests
         {
             RegisterWithPin("1001", "1357");
             Page("UserVerification", "7531");
-            Assert.Equal(new[] { "Login Failed" }, Device.Toasts);
+            WithBackEndAnsweringNotFound(() => Page("UserVerification", "1357"));
+            WithBackEndAnsweringNotFound(() => Page("UserVerification", "1357"), "ValidatePIN");
+            Assert.Equal(new[] { "Login Failed", "Login Failed", "Login Failed" }, Device.Toasts);
             AssertTop<LoginActivity>("MyLogin.html");
 
             Page("UserVerification", "1357");
@@ -81,6 +84,8 @@ namespace ESS_Mobile.Tests
         public void AForgottenPinIsResetThroughATextedOtp()
         {
             RegisterWithPin("1002", "1111");
+            WithBackEndAnsweringNotFound(() => Page("RequestforResetPin"));
+            AssertTop<LoginActivity>("MyLogin.html");
             Page("RequestforResetPin");
             AssertTop<OTPActivity>("MyOTPVerification.html");
             Page("OTPVerification", LatestOtp("1002"), "xunit");
@@ -89,7 +94,7 @@ namespace ESS_Mobile.Tests
             AssertTop<LoginActivity>("MyLogin.html");
 
             Page("UserVerification", "1111");
-            Assert.Equal(new[] { "Login Failed" }, Device.Toasts);
+            Assert.Equal(new[] { "PIN reset failed.", "Login Failed" }, Device.Toasts);
             Page("UserVerification", "2222");
             AssertTop<MainActivity>("Dashboard.html");
         }

@@ -7,6 +7,7 @@ using Android.App;
 using Android.Content;
 using EssServer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,6 +64,28 @@ namespace ESS_Mobile.Tests
             {
                 backEnd = Server.Start(AuthUri);
             }
+        }
+
+        // Runs the steps with a back end that answers each of the given auth requests with "True" and a token,
+        // and every other request with 404 Not Found.
+        protected static void WithBackEndAnsweringNotFound(Action steps, params string[] answered)
+        {
+            WithBackEndDown(() =>
+            {
+                var notFound = WebApplication.Create();
+                notFound.Urls.Add(AuthUri);
+                foreach (string request in answered)
+                    notFound.MapPost("/api/mobile/" + request, () => Results.Json(new { result = "True", token = "token" }));
+                notFound.StartAsync().Wait();
+                try
+                {
+                    steps();
+                }
+                finally
+                {
+                    notFound.StopAsync().Wait();
+                }
+            });
         }
 
         protected static string LatestOtp(string employeeNumber)

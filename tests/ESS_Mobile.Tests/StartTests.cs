@@ -24,7 +24,7 @@ namespace ESS_Mobile.Tests
         {
             Launch().StartActivity(typeof(MainActivity));
             AssertTop<MainActivity>("Dashboard.html");
-            Assert.Equal(new[] { "Write External Storage Access is given", "Read External Storage Access is given", "Read External Storage Access is given" }, Device.Toasts);
+            Assert.Equal(new[] { "Write External Storage Access is given", "Read External Storage Access is given", "Read Phone State Access is given" }, Device.Toasts);
 
             Device.Top.StartActivity(typeof(MainActivity));
             Assert.Equal(3, Device.Toasts.Count);

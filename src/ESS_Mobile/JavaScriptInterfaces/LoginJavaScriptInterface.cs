@@ -225,6 +225,10 @@ namespace ESS_Mobile.JavaScriptInterfaces
                             {
                                 resultMessage = "You are not authorized";
                             }
+                            else
+                            {
+                                resultMessage = "Error occured while loading data, please try again.";
+                            }
                         }
                     }
                     else
